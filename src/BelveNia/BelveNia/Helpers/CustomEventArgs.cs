@@ -1,0 +1,13 @@
+using System;
+
+namespace BelveNia.Helpers
+{
+    public class CustomEventArgs : EventArgs
+    {
+        public string? Message { get; set; }
+        public bool IsOpened { get; set; }
+        public CustomEventArgs()
+        {     
+        }
+    }
+}

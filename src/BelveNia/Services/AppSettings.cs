@@ -1,0 +1,11 @@
+using System.Text.Json;
+
+namespace BelveNia.Services
+{
+    public class AppSettings
+    {
+        public string LastOpenedFile { get; set; }
+
+        public AppSettings() { }
+    }
+}

@@ -35,7 +35,7 @@ public class SettingsService : ISettingsService
         return string.Empty;
     }
 
-    public async Task SaveLastOpenedFilePathAsync(string filePath)
+    public async Task SaveLastOpenedFilePathAsync(string? filePath)
     {
         var settings = new Dictionary<string, string>
         {

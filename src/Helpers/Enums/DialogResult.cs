@@ -1,0 +1,9 @@
+namespace BelveNia.Helpers.Enums;
+
+public enum DialogResult
+{
+    None,
+    Ok,
+    Cancel,
+    Error
+}

@@ -1,0 +1,1 @@
+namespace Aspose.Email { internal static class X {} }

@@ -5,6 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using BelveNia.Helpers;
 using BelveNia.Helpers.Enums;
 using BelveNia.Models;
@@ -33,6 +34,7 @@ public partial class MailView : UserControl
                 if (DataContext is MailViewModel viewModel)
                 {
                     viewModel.IsDemo = IsDemo;
+                    viewModel.MailViewer = MailViewer;
                     var vsLastHistory = await viewModel._settingsService.GetLastOpenedFilePathAsync();
                     var args = Environment.GetCommandLineArgs();
                     if (args.Length > 1 && args[1].ToLower().EndsWith(".ost"))
@@ -162,6 +164,8 @@ public partial class MailView : UserControl
     private async void TreeView_SelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         var dataContext = this.DataContext;
+        if (dataContext is MailViewModel treeViewModel)
+            treeViewModel.SelectedNode = FolderTree.SelectedItem as TreeNode;
         if (dataContext is MailViewModel viewModel && viewModel.SelectedNode != null)
         {
             viewModel.IsLoading = true;
@@ -193,14 +197,14 @@ public partial class MailView : UserControl
             {
                 viewModel.Attachments.Clear();
 
-                if (ListView.SelectedItem is MessageInfo selectedMessage)
+                if (ListView.SelectedItem is Models.MessageInfo selectedMessage)
                 {
                     viewModel.SelectedMessage = selectedMessage;
 
                     if (selectedMessage.HasAttachment)
                     {
 
-                        var attachments = await OSTHelper.FetchAttachmentsAsync(viewModel.SelectedNode?.File, viewModel.SelectedNode!.EntryIdString);
+                        var attachments = await OSTHelper.FetchAttachmentsAsync(viewModel.SelectedNode?.File, selectedMessage.EntryId);
 
                         foreach (var item in attachments)
                         {
@@ -292,7 +296,7 @@ public partial class MailView : UserControl
                 return;
             }
             var topLevel = TopLevel.GetTopLevel(App.TopLevel);
-            if (sender is MenuItem { CommandParameter: MessageInfo messageInfo })
+            if (sender is MenuItem { CommandParameter: Models.MessageInfo messageInfo })
             {
                 string subject = messageInfo.Subject;
 
@@ -364,7 +368,7 @@ public partial class MailView : UserControl
                                 string tempPdf = Path.Combine(Path.GetTempPath(), $"md_pdf_{Guid.NewGuid():N}.pdf");
                                 try
                                 {
-                                    await PdfHelper.SaveAsPdfAsync(msg, tempPdf, includeHeader: true, inlineAttachments: true)
+                                    await PdfHelper.SaveAsPdfAsync(msg, tempPdf, renderCidImages: true)
                                 .ConfigureAwait(false);
 
                                     await using var pdfStream = new FileStream(

@@ -30,7 +30,7 @@ public partial class ProgressWindow : Window
     {
         InitializeComponent();
     }
-    public Enums.DialogResult Result { get; set; }
+    public DialogResult Result { get; set; }
     private string LogFilePath;
     private CancellationTokenSource cts;
     public string Error { get; set; }
@@ -38,7 +38,7 @@ public partial class ProgressWindow : Window
     #region Events
     private void CloseButton_Click(object sender, RoutedEventArgs e)
     {
-        Close();
+        cts.Cancel();
     }
     private void Border_PointerPressed(object sender, PointerPressedEventArgs e)
     {
@@ -115,7 +115,7 @@ public partial class ProgressWindow : Window
             {
                 w.WriteLine(DateTime.Now.ToString() + ":: [ Export Completed! ]");
             }
-            Result = Enums.DialogResult.Ok;
+            Result = DialogResult.Ok;
         }
 
         catch (OperationCanceledException)
@@ -124,7 +124,11 @@ public partial class ProgressWindow : Window
             {
                 w.WriteLine(DateTime.Now.ToString() + ":: [ Cancelled By User! ]");
             }
-            Result = Enums.DialogResult.Error;
+            Result = DialogResult.Error;
+        }
+        catch (Exception ex)
+        {
+            Error = ex.Message;
         }
 
 
@@ -243,7 +247,7 @@ public partial class ProgressWindow : Window
                                         }
                                         else
                                         {
-                                            if (message.DeliveryTime >= viewModel.StartDate && message.DeliveryTime <= viewModel.EndDate)
+                                            if (message.DeliveryTime.Date >= viewModel.StartDate && message.DeliveryTime.Date <= viewModel.EndDate)
                                             {
                                                 await ExportMessage(message, path, viewModel.ExportFormat, viewModel.NamingConvention, token);
                                             }
@@ -601,7 +605,7 @@ public partial class ProgressWindow : Window
                                     long sizeInBytes = ConvertFileSizeToBytes(viewModel.FileSize, viewModel.SizeUnit);
 
                                     // Calculate total estimated parts
-                                    FileInfo finalFile = new FileInfo(node.File);
+                                    FileInfo finalFile = new FileInfo(filePath);
                                     long totalParts = (long)Math.Ceiling((double)finalFile.Length / sizeInBytes);
 
                                     await Dispatcher.UIThread.InvokeAsync(() =>
@@ -896,9 +900,9 @@ public partial class ProgressWindow : Window
                         {
                             if (IsNodeChecked(t))
                             {
-                                using (PersonalStorage PST = PersonalStorage.FromFile(node.Name))
+                                using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                 {
-                                    await ExportToOffice365Primary(PST, node, viewModel.Client.GetFolderInfo(viewModel.Client.MailboxInfo.RootUri));
+                                    await ExportToOffice365Primary(PST, t, viewModel.Client.GetFolderInfo(viewModel.Client.MailboxInfo.RootUri));
                                 }
                             }
                         }
@@ -927,9 +931,9 @@ public partial class ProgressWindow : Window
                             {
                                 if (IsNodeChecked(t))
                                 {
-                                    using (PersonalStorage PST = PersonalStorage.FromFile(node.Name))
+                                    using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                     {
-                                        ExportToOffice365(PST, node, PSTFolder);
+                                        await ExportToOffice365(PST, t, PSTFolder);
                                     }
                                 }
                             }
@@ -961,9 +965,9 @@ public partial class ProgressWindow : Window
                                 {
                                     if (IsNodeChecked(t))
                                     {
-                                        using (PersonalStorage PST = PersonalStorage.FromFile(node.Name))
+                                        using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                         {
-                                            ExportToOffice365(PST, node, archivemsgfolderroot);
+                                            await ExportToOffice365(PST, t, archivemsgfolderroot);
                                         }
                                     }
                                 }
@@ -1002,9 +1006,9 @@ public partial class ProgressWindow : Window
                                 {
                                     if (IsNodeChecked(t))
                                     {
-                                        using (PersonalStorage PST = PersonalStorage.FromFile(node.Name))
+                                        using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                         {
-                                            await ExportToOffice365(PST, node, PSTFolder);
+                                            await ExportToOffice365(PST, t, PSTFolder);
                                         }
                                     }
                                 }
@@ -1108,7 +1112,7 @@ public partial class ProgressWindow : Window
                                 Msg = message.ToMailMessage(new MailConversionOptions() { ConvertAsTnef = true });
                             }
 
-                            if (Folder.ContainerClass == "IPF.Appointments")
+                            if (Folder.ContainerClass == "IPF.Appointment")
                             {
                                 if (viewModel.IsDateFilterChecked)
                                 {
@@ -1254,7 +1258,7 @@ public partial class ProgressWindow : Window
                         {
                             folder = viewModel.Client.GetFolderInfo(viewModel.Client.MailboxInfo.JunkeMailsUri);
                         }
-                        else if (folderName == "Deleted items")
+                        else if (folderName == "Deleted Items")
                         {
                             folder = viewModel.Client.GetFolderInfo(viewModel.Client.MailboxInfo.DeletedItemsUri);
                         }
@@ -1724,6 +1728,7 @@ public partial class ProgressWindow : Window
                         }
                         try
                         {
+                            token.ThrowIfCancellationRequested();
                             bool append = true;
                             if (viewModel.IsDateFilterChecked)
                             {
@@ -1818,6 +1823,7 @@ public partial class ProgressWindow : Window
                     }
                     try
                     {
+                        token.ThrowIfCancellationRequested();
                         bool append = true;
                         if (viewModel.IsDateFilterChecked)
                         {
@@ -1934,7 +1940,7 @@ public partial class ProgressWindow : Window
             {
                 w.WriteLine(DateTime.Now.ToString() + ":: [ Export Completed! ]");
             }
-            Result = Enums.DialogResult.Ok;
+            Result = DialogResult.Ok;
         }
         catch (OperationCanceledException)
         {
@@ -1942,7 +1948,7 @@ public partial class ProgressWindow : Window
             {
                 w.WriteLine(DateTime.Now.ToString() + ":: [ Cancelled By User! ]");
             }
-            Result = Enums.DialogResult.Error;
+            Result = DialogResult.Error;
         }
         catch (Exception ex)
         {
@@ -1950,6 +1956,7 @@ public partial class ProgressWindow : Window
             {
                 w.WriteLine(DateTime.Now.ToString() + "::  File : " + "" + ", Error : " + ex.Message);
             }
+            Error = ex.Message;
         }
         viewModel.IsRunning = false;
         Close();

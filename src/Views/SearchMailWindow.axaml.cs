@@ -38,21 +38,9 @@ public partial class SearchMailWindow : Window
             {
                 var mapiMessage = mailInfo.Message;
 
-                MessageInfo messageInfo = new MessageInfo();
-                messageInfo.SenderName = mapiMessage.SenderName;
-                messageInfo.SenderEmail = mapiMessage.SenderEmailAddress;
-                messageInfo.DisplayTo = mapiMessage.DisplayTo;
-                messageInfo.Subject = string.IsNullOrEmpty(mapiMessage.Subject) ? "(no subject)" : mapiMessage.Subject;
-                messageInfo.EntryId = "";
-                messageInfo.Body = mapiMessage.Body ?? "";
-                messageInfo.BodyHtml = mapiMessage.BodyHtml;
-                messageInfo.DateTime = mapiMessage.DeliveryTime;
-                messageInfo.RandomColor = BelveNia.Helpers.ColorHelper.GetRandomColor();
-                messageInfo.HasAttachment = mapiMessage.Attachments.Any(a => !a.IsInline);
-                messageInfo.Attachments = (mapiMessage.Attachments ?? Enumerable.Empty<MapiAttachment>()).ToList() ?? [];
-                messageInfo.IsRead = mapiMessage.Flags.HasFlag(MapiMessageFlags.MSGFLAG_READ);
+                MessageInfo messageInfo = MessageInfo.FromMapiMessage(mapiMessage);
 
-                var viewmodel = new MessagePreviewViewModel(messageInfo);
+                var viewmodel = new MessagePreviewViewModel(messageInfo) { MapiMessage = mapiMessage };
                 await new MessagePreviewWindow { DataContext = viewmodel }.ShowDialog(this.VisualRoot as Window);
             }
         }

@@ -37,11 +37,11 @@ public partial class SelectedExportWindow : Window
             ExportProgressViewModel _progressViewModel = new ExportProgressViewModel(_viewModel.Messages, _viewModel.ExportFormat, _viewModel.DestinationPath, _viewModel.SelectedConvention);
             ProgressWindow progressWindow = new ProgressWindow { DataContext = _progressViewModel };
             await progressWindow.ShowDialog(this);
-            if (progressWindow.Result == Enums.DialogResult.Ok)
+            if (progressWindow.Result == Helpers.Enums.DialogResult.Ok)
             {
                 await MessageBox.ShowAsync(VisualRoot as Window, $"Your data has been exported successfully at the specified location inside the folder named 'NordeLix'.", "Success", false, "OK");
             }
-            else if (progressWindow.Result == Enums.DialogResult.Error)
+            else if (progressWindow.Result == Helpers.Enums.DialogResult.Error)
             {
                 await MessageBox.ShowAsync(VisualRoot as Window, $"Process cancelled by user.", "Message", false, "OK");
 

@@ -4,7 +4,6 @@ using System.Net;
 using System.Threading.Tasks;
 using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Clients;
-using System.Windows.Forms;
 
 namespace BelveNia.Helpers
 {
@@ -19,7 +18,7 @@ namespace BelveNia.Helpers
             if (client != null)
                 client.Timeout = 10000000;
             else
-                MessageBox.Show("Invalid Credentials!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                await BelveNia.Views.MessageBox.ShowAsync(null, "Invalid Credentials!", "Error", false, "OK");
             return client;
         }
 

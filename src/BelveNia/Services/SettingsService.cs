@@ -16,7 +16,7 @@ public class SettingsService : ISettingsService
     public SettingsService()
     {
         var appSettingsFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Application.Current!.Name ?? "NordeLix OST to PST Converter");
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), Application.Current!.Name ?? "NordeLix OST to PST Converter");
 
         // Ensure the folder exists
         Directory.CreateDirectory(appSettingsFolder);

@@ -132,7 +132,7 @@ public partial class SearchMailViewModel : ViewModelBase
                 var folder = ost.GetFolderById(node.EntryIdString);
                 var combinedQuery = CreateCombinedQuery();
                 var messageInfoCollection = combinedQuery != null ? folder.GetContents(combinedQuery) : folder.GetContents();
-                foreach (MessageInfo messageInfo in messageInfoCollection)
+                foreach (Aspose.Email.Storage.Pst.MessageInfo messageInfo in messageInfoCollection)
                 {
                     token.ThrowIfCancellationRequested();
                     var msg = ost.ExtractMessage(messageInfo);
@@ -143,7 +143,7 @@ public partial class SearchMailViewModel : ViewModelBase
 
                     bool attachmentCond = !IsHasAttachmentChecked || msg.Attachments.Any(a => !a.IsInline);
                     var senders = !string.IsNullOrEmpty(From)
-                    ? From.Trim(';', ' ').Split(';')
+                    ? From.Trim(';', ' ').Split(';', StringSplitOptions.TrimEntries)
                     : [];
                     bool emailFilter = senders.Length == 0
                     ? true
@@ -223,10 +223,10 @@ public partial class SearchMailViewModel : ViewModelBase
     {
 
         var receivers = !string.IsNullOrEmpty(To)
-            ? To.Trim(';', ' ').Split(';') 
+            ? To.Trim(';', ' ').Split(';', StringSplitOptions.TrimEntries) 
             : [];
         var keywords = !string.IsNullOrEmpty(HasWords) 
-            ? HasWords.Trim(',', ' ', ';').Split(',') 
+            ? HasWords.Trim(',', ' ', ';').Split(',', StringSplitOptions.TrimEntries) 
             : [];
 
         var pstBuilder = new PersonalStorageQueryBuilder();

@@ -47,7 +47,7 @@ public partial class ExportPSTWindow : Window
             return;
         }
 
-        if (Size > PstSize)
+        if (IsSplitPSTChecked && Size > PstSize)
         {
             MessageBox.ShowAsync(this, "The split size must be smaller than the PST file size.", "Message", false);
             return;

@@ -12,6 +12,11 @@ namespace BelveNia;
 
 public partial class ExportWindow : Window
 {
+    public ExportWindow()
+    {
+        InitializeComponent();
+    }
+
     /// <summary>
     /// Initializes the window and keeps it centred on the parent window's screen
     /// </summary>

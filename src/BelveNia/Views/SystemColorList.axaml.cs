@@ -5,19 +5,11 @@ using BelveNia.ViewModels;
 
 namespace BelveNia.Views;
 
-public class SystemColorList : UserControl
+public partial class SystemColorList : UserControl
 {
     public SystemColorList()
     {
         InitializeComponent();
         DataContext = new SystemColorListViewModel();
-    }
-
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -29,18 +29,18 @@ namespace BelveNia
             this.Close();
         }
 
-        private void Border_PointerPressed(object sender, PointerPressedEventArgs e)
+        private void Border_PointerPressed(object? sender, PointerPressedEventArgs e)
         {
             this.BeginMoveDrag(e);
         }
 
-        private async void OpenAttachment_Click(object sender, RoutedEventArgs e)
+        private async void OpenAttachment_Click(object? sender, RoutedEventArgs e)
         {
             try
             {
                 if (App.IsDemo)
                 {
-                    Window mainWindow = this.VisualRoot as Window;
+                    Window? mainWindow = this.VisualRoot as Window;
                     await Views.MessageBox.ShowAsync(mainWindow, "Please purchase a suitable license to use this feature.", "Message", false, "OK");
                     return;
                 }
@@ -53,7 +53,7 @@ namespace BelveNia
             }
         }
 
-        private async void SaveAttachment_Click(object sender, RoutedEventArgs e)
+        private async void SaveAttachment_Click(object? sender, RoutedEventArgs e)
         {
             try
             {
@@ -64,7 +64,7 @@ namespace BelveNia
                     return;
                 }
                 // If form window is null, stop execution
-                Window mainForm = this.VisualRoot as Window;
+                Window? mainForm = this.VisualRoot as Window;
                 if (mainForm == null) return;
                 // Check menu item and parameter type
                 if (sender is MenuItem menuItem && menuItem.CommandParameter is MapiAttachment attachment)
@@ -105,13 +105,13 @@ namespace BelveNia
             }
         }
 
-        private async void SaveMessage_Click(object sender, RoutedEventArgs e)
+        private async void SaveMessage_Click(object? sender, RoutedEventArgs e)
         {
             try
             {
                 if (App.IsDemo)
                 {
-                    await Views.MessageBox.ShowAsync((Window)this.VisualRoot, "Please purchase a suitable license to use this feature.", "Message", false, "OK");
+                    await Views.MessageBox.ShowAsync((Window)(object)this.VisualRoot, "Please purchase a suitable license to use this feature.", "Message", false, "OK");
                     return;
                 }
                 // Check menu item and parameter type
@@ -164,31 +164,32 @@ namespace BelveNia
                     });
 
                     // If the user selected a file, write to it
-                    if (file != null)
+                    if (file != null && DataContext is ViewModels.MessagePreviewViewModel { MapiMessage: { } mapimsg })
                     {
                         using var stream = await file.OpenWriteAsync();
                         var extensionSelected = Path.GetExtension(file.Name);
-                        var content = message.DisplayBody;
-                        var bytes = System.Text.Encoding.UTF8.GetBytes(content);
+                        var msg = mapimsg.ToMailMessage(new MailConversionOptions());
                         switch (extensionSelected)
                         {
                             case ".html":
-                                await stream.WriteAsync(bytes);
+                                msg.Save(stream, new HtmlSaveOptions { ResourceRenderingMode = ResourceRenderingMode.AsBase64StringStyle, HtmlFormatOptions = HtmlFormatOptions.WriteHeader | HtmlFormatOptions.WriteCompleteEmailAddress
+                                    | HtmlFormatOptions.WriteCompleteToEmailAddress | HtmlFormatOptions.WriteCompleteCcEmailAddress | HtmlFormatOptions.WriteCompleteBccEmailAddress | HtmlFormatOptions.RenderCalendarEvent });
                                 break;
                             case ".emlx":
-                                await stream.WriteAsync(bytes);
+                                mapimsg.Save(stream, SaveOptions.DefaultEmlx);
                                 break;
                             case ".msg":
-                                await stream.WriteAsync(bytes);
+                                mapimsg.Save(stream, SaveOptions.DefaultMsgUnicode);
                                 break;
                             case ".mhtml":
-                                await stream.WriteAsync(bytes);
+                                msg.Save(stream, new MhtSaveOptions { MhtFormatOptions = MhtFormatOptions.WriteHeader | MhtFormatOptions.WriteCompleteEmailAddress | MhtFormatOptions.WriteCompleteToEmailAddress
+                                    | MhtFormatOptions.WriteCompleteCcEmailAddress | MhtFormatOptions.WriteCompleteBccEmailAddress | MhtFormatOptions.DisplayAsOutlook, PreserveOriginalDate = true, SaveAttachments = true });
                                 break;
                             case ".oft":
-                                await stream.WriteAsync(bytes);
+                                mapimsg.Save(stream, SaveOptions.DefaultOft);
                                 break;
                             default:
-                                await stream.WriteAsync(bytes);
+                                mapimsg.Save(stream, SaveOptions.DefaultEml);
                                 break;
                         }
                     }
@@ -199,13 +200,13 @@ namespace BelveNia
             }
         }
 
-        private async void PrintMessage_Click(object sender, RoutedEventArgs e)
+        private async void PrintMessage_Click(object? sender, RoutedEventArgs e)
         {
             try
             {
                 if (App.IsDemo)
                 {
-                    Window mainWindow = this.VisualRoot as Window;
+                    Window? mainWindow = this.VisualRoot as Window;
                     await Views.MessageBox.ShowAsync(mainWindow, "Please purchase a suitable license to use this feature.", "Message", false, "OK");
                     return;
                 }

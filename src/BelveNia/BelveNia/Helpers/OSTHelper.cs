@@ -130,7 +130,7 @@ namespace BelveNia.Helpers
                 }
 
                 // Adjust widths for overlapping appointments
-                if (overlapEnd < totalAppointments && overlapEnd > overlapStart)
+                if (overlapEnd <= totalAppointments && overlapEnd > overlapStart)
                 {
                     int overlappingGroupSize = overlapEnd - overlapStart;
                     double widthFraction = 1.0 / overlappingGroupSize;
@@ -145,12 +145,6 @@ namespace BelveNia.Helpers
                 }
 
                 i = overlapEnd; // Move to the next unprocessed appointment
-            }
-
-            // Fix the last appointment (if any)
-            if (CalendarItems.Count > 0)
-            {
-                CalendarItems[totalAppointments - 1].Width = 1.0;
             }
 
             return Task.FromResult(new ObservableCollection<AppointmentInfo>(CalendarItems));

@@ -3,17 +3,16 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media.Imaging;
-using BelveNia.Controls;
 
 namespace BelveNia.Views.Controls;
 
 public partial class DialogTitlebar : UserControl
 {
     public static readonly StyledProperty<Bitmap?> IconProperty =
-        AvaloniaProperty.Register<ToolbarButton, Bitmap?>(nameof(Icon));
+        AvaloniaProperty.Register<DialogTitlebar, Bitmap?>(nameof(Icon));
 
     public static readonly StyledProperty<string?> TitleProperty =
-        AvaloniaProperty.Register<ToolbarButton, string?>(nameof(Title));
+        AvaloniaProperty.Register<DialogTitlebar, string?>(nameof(Title));
 
     public Bitmap? Icon
     {

@@ -4,6 +4,7 @@ using BelveNia.Tests;
 using System.IO;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace BelveNia.Tests;
 

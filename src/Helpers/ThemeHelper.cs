@@ -93,7 +93,7 @@ namespace BelveNia.Helpers
             // Define a regex pattern specific to background or text colors
             string pattern = isBackground
                 ? $@"(background(?:-color)?\s*:\s*)({oldColor})"
-                : $@"(color\s*:\s*)({oldColor})";
+                : $@"((?<!-)color\s*:\s*)({oldColor})";
 
             return Regex.Replace(html, pattern, m =>
             {
@@ -148,7 +148,7 @@ namespace BelveNia.Helpers
                 // If the <a> tag has a style attribute, update it
                 if (attributes.Contains("style"))
                 {
-                    attributes = Regex.Replace(attributes, @"(style\s*=\s*""[^""]*"")", $"$1 color: {foregroundColor} !important;");
+                    attributes = Regex.Replace(attributes, @"(style\s*=\s*""[^""]*)""", $"$1; color: {foregroundColor} !important;\"");
                 }
                 else
                 {

@@ -1,5 +1,6 @@
+using Aspose.Email.Clients;
+using Aspose.Email.Clients.Exchange.WebService;
 using Avalonia.Headless.XUnit;
-using BelveNia.Helpers;
 using BelveNia.Helpers.Enums;
 using BelveNia.ViewModels;
 using System;
@@ -57,7 +58,8 @@ public class ExportTests
         var mailbox = Directory.CreateTempSubdirectory().FullName;
         Environment.SetEnvironmentVariable("EWS_STANDIN_MAILBOX", mailbox);
         var tree = await SampleTreeAsync("Inbox", "Contacts", "Calendar");
-        var client = await ConnectionManager.GetEWSClientAsync(new AccessParameters { UserName = "alex.morgan@belvenia.example", TenantId = "belvenia.example", AppId = "00000000-0000-0000-0000-000000000001", ClientSecret = "secret" });
+        // The client ExchangeLoginWindow gets through ConnectionManager, whose sign-in call is not made here (no network).
+        var client = EWSClient.GetEWSClient("https://outlook.office365.com/EWS/Exchange.asmx", new OAuthNetworkCredential("alex.morgan@belvenia.example", null));
 
         var window = await ExportAsync(new ExportProgressViewModel(tree.Nodes, "LiveServer", "", false, null, null, tree.SelectedConvention)
         {

@@ -1,0 +1,42 @@
+using BelveNia.Helpers;
+using System;
+using Xunit;
+
+namespace BelveNia.Tests;
+
+public class DarkThemeRulesTests
+{
+    [Fact]
+    public void ThemeHelper_wraps_a_fragment_recolours_light_backgrounds_dark_text_and_links_only()
+    {
+        var html = ThemeHelper.ConvertToDarkTheme(
+            "<div style=\"background-color:#FFFFFF;color:#333333\">Hi <a href=\"x\" style=\"color:#1F3864\">l</a> <a href=\"y\">m</a></div>" +
+            "<table><tr><td style=\"background-color:#333333\">d</td></tr></table>", "#202020", "#FFFFFF");
+
+        Assert.StartsWith("<html><head>", html);
+        Assert.Contains("background-color: #202020 !important;", html);
+        Assert.Contains("</style></head><body><div style=\"background-color:#202020;color:#FFFFFF\">", html);
+        Assert.Contains("<td style=\"background-color:#333333\">", html);
+        Assert.Contains("<a href=\"x\" style=\"color:#1F3864; color: #FFFFFF !important;\">", html);
+        Assert.Contains("<a href=\"y\" style=\"color: #FFFFFF !important;\">", html);
+        Assert.Throws<ArgumentException>(() => ThemeHelper.ConvertToDarkTheme("", "#202020", "#FFFFFF"));
+    }
+
+    [Fact]
+    public void OSTHelper_forces_the_colours_on_inline_styles_legacy_attributes_and_cells()
+    {
+        const string bodyStyle = "style=\"background-color: #202020 !important; color: #FFFFFF !important; border-color: #444444 !important;\"";
+        var html = OSTHelper.ConvertToDarkTheme(
+            "<p style=\"color:#333; background:#fff; font-size:12px\">Hi <font color=\"red\">x</font></p><table bgcolor=\"#ffffff\"><tr><td>c</td></tr></table>",
+            "#202020", "#FFFFFF", "#444444");
+
+        Assert.StartsWith($"<html {bodyStyle}><body {bodyStyle}>", html);
+        Assert.Contains("<p style=\"color:#FFFFFF!important;background-color:#202020!important; font-size:12px\">", html);
+        Assert.Contains("<font style=\"color:#FFFFFF!important;\">", html);
+        Assert.Contains("<table style=\"background-color:#202020!important;\"", html);
+        Assert.Contains("<td style=\"background-color:#202020!important;color:#FFFFFF!important;border-color:#444444!important;\">", html);
+
+        Assert.Equal("<html><body style=\"background-color: #202020;\"></body></html>", OSTHelper.ConvertToDarkTheme("", "#202020", "#FFFFFF", "#444444"));
+        Assert.Throws<ArgumentException>(() => OSTHelper.ConvertToDarkTheme("<p>x</p>", "#202020", "#FFFFFF", ""));
+    }
+}

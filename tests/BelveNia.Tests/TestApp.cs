@@ -5,6 +5,7 @@ using System.IO;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
 [assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BelveNia.Tests;
 

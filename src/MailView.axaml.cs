@@ -501,6 +501,7 @@ public partial class MailView : UserControl
                             }
                             catch (Exception ex)
                             {
+                                mainViewModel.OstFilePaths.Remove(ostFilePath);
                                 await MessageBox.ShowAsync(this.VisualRoot as Window, "Failed to load OST file: " + ex.Message, "Error");
                             }
                         }

@@ -250,14 +250,15 @@ public partial class ProgressWindow : Window
                                             if (message.DeliveryTime.Date >= viewModel.StartDate && message.DeliveryTime.Date <= viewModel.EndDate)
                                             {
                                                 await ExportMessage(message, path, viewModel.ExportFormat, viewModel.NamingConvention, token);
+                                                count++;
                                             }
                                         }
                                     }
                                     else
                                     {
                                         await ExportMessage(message, path, viewModel.ExportFormat, viewModel.NamingConvention, token);
+                                        count++;
                                     }
-                                    count++;
                                     await Dispatcher.UIThread.InvokeAsync(() =>
                                     {
                                         viewModel.ProgressValue++;
@@ -1778,7 +1779,7 @@ public partial class ProgressWindow : Window
 
 
 
-            if (node.Nodes.Any(n => n.IsChecked))
+            if (node.Nodes.Any(IsNodeChecked))
             {
                 // Export any subfolders
                 string sourceDirectory = Path.Combine(parentFolder, ToFolderPathPart(node.Name) + ".sbd");

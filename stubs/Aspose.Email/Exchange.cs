@@ -46,7 +46,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
     {
         int Timeout { get; set; }
         ExchangeMailboxInfo MailboxInfo { get; }
-        /// <summary>The folder, or null when it does not exist ("archivemsgfolderroot" is made on demand).</summary>
+        /// <summary>The folder, or null when it does not exist (the mailbox has an archive when "archivemsgfolderroot" exists).</summary>
         ExchangeFolderInfo? GetFolderInfo(string folderUri);
         bool FolderExists(string parentFolderUri, string folderName, [MaybeNullWhen(false)] out ExchangeFolderInfo folderInfo);
         bool FolderExists(string parentFolderUri, string folderName);
@@ -103,11 +103,8 @@ namespace Aspose.Email.Clients.Exchange.WebService
 
         string Existing(string uri) => Directory.Exists(PathOf(uri)) ? PathOf(uri) : throw new DirectoryNotFoundException($"No folder {uri}");
 
-        public ExchangeFolderInfo? GetFolderInfo(string folderUri)
-        {
-            if (folderUri == "archivemsgfolderroot") Directory.CreateDirectory(PathOf(folderUri));
-            return Directory.Exists(PathOf(folderUri)) ? Info(PathOf(folderUri)) : null;
-        }
+        public ExchangeFolderInfo? GetFolderInfo(string folderUri) =>
+            Directory.Exists(PathOf(folderUri)) ? Info(PathOf(folderUri)) : null;
 
         public bool FolderExists(string parentFolderUri, string folderName, [MaybeNullWhen(false)] out ExchangeFolderInfo folderInfo)
         {

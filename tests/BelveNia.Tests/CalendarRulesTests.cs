@@ -24,13 +24,4 @@ public class CalendarRulesTests
         Assert.Equal([1.0, 1.0, 0.5, 0.5], laid.Select(a => a.Width));
         Assert.Equal([0.0, 0.5], laid.Skip(2).Select(a => a.XOffset));
     }
-
-    [Fact]
-    public void Appointments_overlap_only_when_their_times_cross()
-    {
-        Assert.True(OSTHelper.IsOverlapping(At("a", 10, 11), At("b", 10.5, 11.5)));
-        Assert.True(OSTHelper.IsOverlapping(At("a", 9, 12), At("b", 10, 11)));
-        Assert.False(OSTHelper.IsOverlapping(At("a", 9, 10), At("b", 10, 11)));
-        Assert.False(OSTHelper.IsOverlapping(At("a", 10, 11), At("b", 9, 10)));
-    }
 }

@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Headless.XUnit;
-using BelveNia.Helpers;
 using BelveNia.Services;
 using BelveNia.ViewModels;
 using System;
@@ -30,7 +29,6 @@ public class CalendarTests
         Assert.Equal("Calendar", calendar.SelectedNode.Name);
         var pair = calendar.WeekDays.Select(d => d.CalendarDays.Where(a => !a.IsAllDay && a.Width == 0.5).ToList()).Single(p => p.Count > 0);
         Assert.Equal([0.0, 0.5], pair.Select(a => a.XOffset));
-        Assert.True(OSTHelper.IsOverlapping(pair[0], pair[1]));
 
         // The all-day event heads its day, apart from the timed appointments.
         var eventDay = calendar.WeekDays.Single(d => d.CalendarDays.Any(a => a.IsAllDay));

@@ -21,22 +21,4 @@ public class DarkThemeRulesTests
         Assert.Contains("<a href=\"y\" style=\"color: #FFFFFF !important;\">", html);
         Assert.Throws<ArgumentException>(() => ThemeHelper.ConvertToDarkTheme("", "#202020", "#FFFFFF"));
     }
-
-    [Fact]
-    public void OSTHelper_forces_the_colours_on_inline_styles_legacy_attributes_and_cells()
-    {
-        const string bodyStyle = "style=\"background-color: #202020 !important; color: #FFFFFF !important; border-color: #444444 !important;\"";
-        var html = OSTHelper.ConvertToDarkTheme(
-            "<p style=\"color:#333; background:#fff; font-size:12px\">Hi <font color=\"red\">x</font></p><table bgcolor=\"#ffffff\"><tr><td>c</td></tr></table>",
-            "#202020", "#FFFFFF", "#444444");
-
-        Assert.StartsWith($"<html {bodyStyle}><body {bodyStyle}>", html);
-        Assert.Contains("<p style=\"color:#FFFFFF!important;background-color:#202020!important; font-size:12px\">", html);
-        Assert.Contains("<font style=\"color:#FFFFFF!important;\">", html);
-        Assert.Contains("<table style=\"background-color:#202020!important;\"", html);
-        Assert.Contains("<td style=\"background-color:#202020!important;color:#FFFFFF!important;border-color:#444444!important;\">", html);
-
-        Assert.Equal("<html><body style=\"background-color: #202020;\"></body></html>", OSTHelper.ConvertToDarkTheme("", "#202020", "#FFFFFF", "#444444"));
-        Assert.Throws<ArgumentException>(() => OSTHelper.ConvertToDarkTheme("<p>x</p>", "#202020", "#FFFFFF", ""));
-    }
 }

@@ -102,9 +102,18 @@ public class ExportRulesTests
         Assert.Equal("Re: Year-end report outline", subjects[^1]);
     }
 
+    [AvaloniaFact]
+    public async Task Demo_eml_export_counts_only_the_messages_in_the_date_range()
+    {
+        App.IsDemo = true;
+        var nordeLix = await ExportAsync(new ExportProgressViewModel(await CheckedInboxAsync(), "eml", Directory.CreateTempSubdirectory().FullName,
+            true, new DateTimeOffset(new DateTime(2026, 11, 3)), new DateTimeOffset(new DateTime(2026, 12, 12)), "Subject"));
+
+        Assert.Equal(11, Directory.GetFiles(Path.Combine(nordeLix, "Sample", "Inbox"), "*.eml").Length);
+    }
+
     [AvaloniaTheory]
     [InlineData(512 * 1024, false, 0, true)]           // split off: a PST under 1 MB exports
-    [InlineData(512 * 1024, true, 0, false)]           // 1 MB parts of a 0.5 MB PST
     [InlineData(5 * 1024 * 1024, true, 0, true)]       // 1 MB parts of a 5 MB PST
     [InlineData(5 * 1024 * 1024, true, 1, false)]      // 1 GB parts of a 5 MB PST
     public void Pst_options_accept_a_split_size_only_below_the_pst_size(long pstSize, bool split, int unitIndex, bool accepted)

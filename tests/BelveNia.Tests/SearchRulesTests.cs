@@ -1,8 +1,13 @@
 using Aspose.Email.Storage.Pst;
+using Avalonia.Headless.XUnit;
+using BelveNia.Helpers;
 using BelveNia.Models;
+using BelveNia.Services;
 using BelveNia.ViewModels;
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace BelveNia.Tests;
@@ -44,5 +49,17 @@ public class SearchRulesTests
         Assert.Equal(["BelveNia Weekly: October roundup"], Found(readWithAttachment));
 
         Assert.Null(Search().CreateCombinedQuery());
+    }
+
+    [AvaloniaFact]
+    public async Task A_one_day_range_finds_the_messages_of_that_day()
+    {
+        var root = await OSTHelper.PopulateTreeAsync(TestApp.SampleOst, await new OSTDataService().GetEmailFoldersAsync(TestApp.SampleOst));
+        root.Nodes.Single(n => n.Name == "Inbox").IsChecked = true;
+        var vm = new SearchMailViewModel([root]) { StartDate = new DateTime(2026, 11, 30), EndDate = new DateTime(2026, 11, 30) };
+
+        await vm.SearchCommand();
+
+        Assert.Equal(["Shipping delay on order 4471"], vm.FilteredMessages.Select(m => m.Message.Subject));
     }
 }

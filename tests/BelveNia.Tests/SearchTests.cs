@@ -1,4 +1,7 @@
+using Aspose.Email.Storage.Pst;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using BelveNia.Helpers;
 using BelveNia.Models;
 using BelveNia.Services;
@@ -7,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
+using MessageInfo = BelveNia.Models.MessageInfo;
 
 namespace BelveNia.Tests;
 
@@ -26,5 +30,22 @@ public class SearchTests
         Assert.Equal(8, senders.Count);
         Assert.Equal(new[] { "dana.reyes@contoso.example", "marco.bianchi@fabrikam.example" }, senders.Distinct().Order());
         Assert.Equal("8 Messages Found.", vm.ItemsCount);
+    }
+
+    [AvaloniaFact]
+    public void Preview_window_shows_subject_sender_initials_and_attachments()
+    {
+        using var pst = PersonalStorage.FromFile(TestApp.SampleOst);
+        var inbox = pst.RootFolder.GetSubFolders()[1].GetSubFolder("IPM_SUBTREE")!.GetSubFolder("Inbox")!;
+        var message = inbox.EnumerateMapiMessages().Single(m => m.Subject == "Holiday rota");
+
+        var window = new MessagePreviewWindow { DataContext = new MessagePreviewViewModel(MessageInfo.FromMapiMessage(message)) { MapiMessage = message } };
+        window.Show();
+
+        var texts = window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
+        Assert.Contains("Holiday rota", texts);
+        Assert.Contains("Dana Reyes", texts);
+        Assert.Contains("DR", texts);
+        Assert.Contains("notes-19.txt", texts);
     }
 }

@@ -138,7 +138,7 @@ public partial class SearchMailViewModel : ViewModelBase
                     var msg = ost.ExtractMessage(messageInfo);
 
                     bool datesInRange = !StartDate.HasValue || !EndDate.HasValue ||
-                    (msg.DeliveryTime >= StartDate.Value && msg.DeliveryTime <= EndDate.Value);
+                    (msg.DeliveryTime.Date >= StartDate.Value.Date && msg.DeliveryTime.Date <= EndDate.Value.Date);
 
 
                     bool attachmentCond = !IsHasAttachmentChecked || msg.Attachments.Any(a => !a.IsInline);

@@ -158,15 +158,15 @@ namespace BelveNia.ViewModels
         {
             switch (containerClass?.ToLower())
             {
-                case "ipm.note":
+                case "ipf.note":
                     return "Mail";
-                case "ipm.contact":
+                case "ipf.contact":
                     return "Contacts";
-                case "ipm.appointment":
+                case "ipf.appointment":
                     return "Calendar";
-                case "ipm.task":
+                case "ipf.task":
                     return "Tasks";
-                case "ipm.stickynote":
+                case "ipf.stickynote":
                     return "Notes";
 
                 default:

@@ -4,14 +4,10 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
-using BelveNia.Helpers;
 using BelveNia.Helpers.Enums;
-using BelveNia.Models;
-using BelveNia.Services;
 using BelveNia.ViewModels;
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -31,14 +27,6 @@ public class ExportRulesTests
         await closed.Task;
         Assert.Equal(DialogResult.Ok, window.Result);
         return Path.Combine(viewModel.DestinationPath, "NordeLix");
-    }
-
-    // The sample's mail tree with Inbox (and so its subfolder) checked.
-    static async Task<ObservableCollection<TreeNode>> CheckedInboxAsync()
-    {
-        var root = await OSTHelper.PopulateTreeAsync(TestApp.SampleOst, await new OSTDataService().GetEmailFoldersAsync(TestApp.SampleOst));
-        root.Nodes.Single(n => n.Name == "Inbox").IsChecked = true;
-        return [root];
     }
 
     static async Task<string[]> ExportSelectedAsync(string convention, params MapiMessage[] messages)
@@ -79,7 +67,7 @@ public class ExportRulesTests
     public async Task Date_filter_keeps_whole_days_from_start_to_end_inclusive()
     {
         App.IsDemo = true;
-        var nordeLix = await ExportAsync(new ExportProgressViewModel(await CheckedInboxAsync(), "eml", Directory.CreateTempSubdirectory().FullName,
+        var nordeLix = await ExportAsync(new ExportProgressViewModel(await TestApp.CheckedInboxAsync(), "eml", Directory.CreateTempSubdirectory().FullName,
             true, new DateTimeOffset(new DateTime(2026, 10, 1)), new DateTimeOffset(new DateTime(2026, 10, 31)), "Subject"));
 
         var inbox = Path.Combine(nordeLix, "Sample", "Inbox");
@@ -92,7 +80,7 @@ public class ExportRulesTests
     public async Task Demo_pst_export_stops_at_twenty_copied_messages_after_the_date_filter()
     {
         App.IsDemo = true;
-        var nordeLix = await ExportAsync(new ExportProgressViewModel(await CheckedInboxAsync(), "pst", Directory.CreateTempSubdirectory().FullName,
+        var nordeLix = await ExportAsync(new ExportProgressViewModel(await TestApp.CheckedInboxAsync(), "pst", Directory.CreateTempSubdirectory().FullName,
             true, new DateTimeOffset(new DateTime(2026, 9, 7)), new DateTimeOffset(new DateTime(2026, 12, 31)), "Subject"));
 
         using var pst = PersonalStorage.FromFile(Directory.GetFiles(nordeLix, "*.pst").Single());
@@ -106,7 +94,7 @@ public class ExportRulesTests
     public async Task Demo_eml_export_counts_only_the_messages_in_the_date_range()
     {
         App.IsDemo = true;
-        var nordeLix = await ExportAsync(new ExportProgressViewModel(await CheckedInboxAsync(), "eml", Directory.CreateTempSubdirectory().FullName,
+        var nordeLix = await ExportAsync(new ExportProgressViewModel(await TestApp.CheckedInboxAsync(), "eml", Directory.CreateTempSubdirectory().FullName,
             true, new DateTimeOffset(new DateTime(2026, 11, 3)), new DateTimeOffset(new DateTime(2026, 12, 12)), "Subject"));
 
         Assert.Equal(11, Directory.GetFiles(Path.Combine(nordeLix, "Sample", "Inbox"), "*.eml").Length);

@@ -1,8 +1,6 @@
 using Aspose.Email.Storage.Pst;
 using Avalonia.Headless.XUnit;
-using BelveNia.Helpers;
 using BelveNia.Models;
-using BelveNia.Services;
 using BelveNia.ViewModels;
 using System;
 using System.Collections.ObjectModel;
@@ -18,8 +16,7 @@ public class SearchRulesTests
     static string[] Found(SearchMailViewModel vm)
     {
         using var pst = PersonalStorage.FromFile(TestApp.SampleOst);
-        var inbox = pst.RootFolder.GetSubFolders()[1].GetSubFolder("IPM_SUBTREE")!.GetSubFolder("Inbox")!;
-        return inbox.GetContents(vm.CreateCombinedQuery()).Select(m => m.Subject).ToArray();
+        return TestApp.SampleInbox(pst).GetContents(vm.CreateCombinedQuery()).Select(m => m.Subject).ToArray();
     }
 
     static SearchMailViewModel Search() => new(new ObservableCollection<TreeNode>());
@@ -54,9 +51,7 @@ public class SearchRulesTests
     [AvaloniaFact]
     public async Task A_one_day_range_finds_the_messages_of_that_day()
     {
-        var root = await OSTHelper.PopulateTreeAsync(TestApp.SampleOst, await new OSTDataService().GetEmailFoldersAsync(TestApp.SampleOst));
-        root.Nodes.Single(n => n.Name == "Inbox").IsChecked = true;
-        var vm = new SearchMailViewModel([root]) { StartDate = new DateTime(2026, 11, 30), EndDate = new DateTime(2026, 11, 30) };
+        var vm = new SearchMailViewModel(await TestApp.CheckedInboxAsync()) { StartDate = new DateTime(2026, 11, 30), EndDate = new DateTime(2026, 11, 30) };
 
         await vm.SearchCommand();
 

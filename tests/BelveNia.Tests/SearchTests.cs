@@ -2,11 +2,7 @@ using Aspose.Email.Storage.Pst;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
-using BelveNia.Helpers;
-using BelveNia.Models;
-using BelveNia.Services;
 using BelveNia.ViewModels;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -19,9 +15,7 @@ public class SearchTests
     [AvaloniaFact]
     public async Task Search_from_two_senders_over_checked_inbox_finds_both()
     {
-        var root = await OSTHelper.PopulateTreeAsync(TestApp.SampleOst, await new OSTDataService().GetEmailFoldersAsync(TestApp.SampleOst));
-        var vm = new SearchMailViewModel(new ObservableCollection<TreeNode> { root });
-        root.Nodes.Single(n => n.Name == "Inbox").IsChecked = true;
+        var vm = new SearchMailViewModel(await TestApp.CheckedInboxAsync());
         vm.From = "dana.reyes@contoso.example; marco.bianchi@fabrikam.example";
 
         await vm.SearchCommand();
@@ -36,8 +30,7 @@ public class SearchTests
     public void Preview_window_shows_subject_sender_initials_and_attachments()
     {
         using var pst = PersonalStorage.FromFile(TestApp.SampleOst);
-        var inbox = pst.RootFolder.GetSubFolders()[1].GetSubFolder("IPM_SUBTREE")!.GetSubFolder("Inbox")!;
-        var message = inbox.EnumerateMapiMessages().Single(m => m.Subject == "Holiday rota");
+        var message = TestApp.SampleInbox(pst).EnumerateMapiMessages().Single(m => m.Subject == "Holiday rota");
 
         var window = new MessagePreviewWindow { DataContext = new MessagePreviewViewModel(MessageInfo.FromMapiMessage(message)) { MapiMessage = message } };
         window.Show();

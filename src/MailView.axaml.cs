@@ -205,6 +205,8 @@ public partial class MailView : UserControl
                     {
 
                         var attachments = await OSTHelper.FetchAttachmentsAsync(viewModel.SelectedNode?.File, selectedMessage.EntryId);
+                        if (ListView.SelectedItem != selectedMessage)
+                            return;
 
                         foreach (var item in attachments)
                         {
@@ -241,8 +243,9 @@ public partial class MailView : UserControl
                 await FileHelper.SaveAndOpenAttachment(attachment);
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await MessageBox.ShowAsync(this.GetVisualRoot() as Window, ex.Message, "Error");
         }
     }
 
@@ -258,7 +261,7 @@ public partial class MailView : UserControl
             var topLevel = TopLevel.GetTopLevel(App.TopLevel);
             if (sender is MenuItem { CommandParameter: MapiAttachment attachment })
             {
-                var ext = Path.GetExtension(attachment.FileName);
+                var ext = Path.GetExtension(attachment.FileName) ?? "";
                 var file = await topLevel!.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
                 {
                     Title = "Save Attachment",
@@ -281,8 +284,9 @@ public partial class MailView : UserControl
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await MessageBox.ShowAsync(this.GetVisualRoot() as Window, ex.Message, "Error");
         }
     }
 
@@ -429,8 +433,10 @@ public partial class MailView : UserControl
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            // The PDF branch goes on off the UI thread.
+            await Dispatcher.UIThread.InvokeAsync(() => MessageBox.ShowAsync(this.GetVisualRoot() as Window, ex.Message, "Error"));
         }
     }
 

@@ -82,7 +82,7 @@ public partial class ProgressWindow : Window
             }
             else if (viewModel.ExportFormat == "LiveServer")
             {
-                await ExportToLiveServer(viewModel);
+                await ExportToLiveServer(viewModel, cts.Token);
             }
 
             else if (viewModel.ExportFormat == "pst")
@@ -887,7 +887,7 @@ public partial class ProgressWindow : Window
         };
     }
 
-    private async Task ExportToLiveServer(ExportProgressViewModel viewModel)
+    private async Task ExportToLiveServer(ExportProgressViewModel viewModel, CancellationToken token)
     {
         if (viewModel.IsPrimaryChecked)
         {
@@ -903,7 +903,7 @@ public partial class ProgressWindow : Window
                             {
                                 using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                 {
-                                    await ExportToOffice365Primary(PST, t, viewModel.Client.GetFolderInfo(viewModel.Client.MailboxInfo.RootUri));
+                                    await ExportToOffice365Primary(PST, t, viewModel.Client.GetFolderInfo(viewModel.Client.MailboxInfo.RootUri), token);
                                 }
                             }
                         }
@@ -934,16 +934,24 @@ public partial class ProgressWindow : Window
                                 {
                                     using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                     {
-                                        await ExportToOffice365(PST, t, PSTFolder);
+                                        await ExportToOffice365(PST, t, PSTFolder, token);
                                     }
                                 }
                             }
                         }
                     }
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (Exception ex)
                 {
-
+                    using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                    {
+                        w.WriteLine(DateTime.Now.ToString() + "::  Error : " + ex.Message);
+                    }
+                    throw;
                 }
             }
         }
@@ -968,7 +976,7 @@ public partial class ProgressWindow : Window
                                     {
                                         using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                         {
-                                            await ExportToOffice365(PST, t, archivemsgfolderroot);
+                                            await ExportToOffice365(PST, t, archivemsgfolderroot, token);
                                         }
                                     }
                                 }
@@ -976,10 +984,19 @@ public partial class ProgressWindow : Window
                         }
                         return;
                     }
+                    await InPA.ShowDialog(this);
+                }
+                catch (OperationCanceledException)
+                {
+                    throw;
                 }
                 catch (Exception ex)
                 {
-
+                    using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                    {
+                        w.WriteLine(DateTime.Now.ToString() + "::  Error : " + ex.Message);
+                    }
+                    throw;
                 }
             }
             else
@@ -1009,7 +1026,7 @@ public partial class ProgressWindow : Window
                                     {
                                         using (PersonalStorage PST = PersonalStorage.FromFile(node.File))
                                         {
-                                            await ExportToOffice365(PST, t, PSTFolder);
+                                            await ExportToOffice365(PST, t, PSTFolder, token);
                                         }
                                     }
                                 }
@@ -1022,6 +1039,10 @@ public partial class ProgressWindow : Window
                         return;
                     }
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (Exception ex)
                 {
                     await InPA.ShowDialog(this);
@@ -1033,7 +1054,7 @@ public partial class ProgressWindow : Window
 
     }
 
-    private async Task ExportToOffice365(PersonalStorage PST, TreeNode Node, ExchangeFolderInfo parentFolder)
+    private async Task ExportToOffice365(PersonalStorage PST, TreeNode Node, ExchangeFolderInfo parentFolder, CancellationToken token)
     {
         var viewModel = DataContext as ExportProgressViewModel;
         if (viewModel != null)
@@ -1072,6 +1093,7 @@ public partial class ProgressWindow : Window
                         {
                             break;
                         }
+                        token.ThrowIfCancellationRequested();
                         try
                         {
                             var mapiCalendar = new MapiCalendar();
@@ -1081,6 +1103,7 @@ public partial class ProgressWindow : Window
                                 MapiCalendar v = (MapiCalendar)message.ToMapiMessageItem();
                                 MemoryStream ms = new MemoryStream();
                                 v.Save(ms, Aspose.Email.Calendar.AppointmentSaveFormat.Msg);
+                                ms.Position = 0;
                                 Msg = MailMessage.Load(ms);
                             }
                             else if (Folder.ContainerClass == "IPF.Contact")
@@ -1088,6 +1111,7 @@ public partial class ProgressWindow : Window
                                 MapiContact contact = (MapiContact)message.ToMapiMessageItem();
                                 MemoryStream ms = new MemoryStream();
                                 contact.Save(ms, ContactSaveFormat.Vcard21);
+                                ms.Position = 0;
                                 Msg = MailMessage.Load(ms);
                             }
                             else if (Folder.ContainerClass == "IPF.Journal")
@@ -1095,6 +1119,7 @@ public partial class ProgressWindow : Window
                                 MapiJournal contact = (MapiJournal)message.ToMapiMessageItem();
                                 MemoryStream ms = new MemoryStream();
                                 contact.Save(ms);
+                                ms.Position = 0;
                                 Msg = MailMessage.Load(ms);
                             }
                             else if (Folder.ContainerClass == "IPF.StickyNote")
@@ -1102,6 +1127,7 @@ public partial class ProgressWindow : Window
                                 MapiNote note = (MapiNote)message.ToMapiMessageItem();
                                 MemoryStream ms = new MemoryStream();
                                 note.Save(ms, NoteSaveFormat.TextFormat);
+                                ms.Position = 0;
                                 Msg = MailMessage.Load(ms);
                             }
                             else if (Folder.ContainerClass == "IPF.Task")
@@ -1168,15 +1194,22 @@ public partial class ProgressWindow : Window
                         {
                             if (IsNodeChecked(childNode))
                             {
-                                await ExportToOffice365(PST, childNode, folder);
+                                await ExportToOffice365(PST, childNode, folder, token);
                             }
                         }
                     }
 
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (Exception ex)
                 {
-
+                    using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                    {
+                        w.WriteLine(DateTime.Now.ToString() + "::  Folder : " + Node.Name + ", Error : " + ex.Message);
+                    }
                 }
             }
             else
@@ -1185,14 +1218,14 @@ public partial class ProgressWindow : Window
                 {
                     foreach (TreeNode childNode in Node.Nodes)
                     {
-                        await ExportToOffice365(PST, childNode, parentFolder);
+                        await ExportToOffice365(PST, childNode, parentFolder, token);
                     }
                 }
             }
         }
     }
 
-    private async Task ExportToOffice365Primary(PersonalStorage PST, TreeNode Node, ExchangeFolderInfo parentFolder)
+    private async Task ExportToOffice365Primary(PersonalStorage PST, TreeNode Node, ExchangeFolderInfo parentFolder, CancellationToken token)
     {
         var viewModel = DataContext as ExportProgressViewModel;
         if (viewModel != null)
@@ -1216,17 +1249,17 @@ public partial class ProgressWindow : Window
                         Folder = PST.GetFolderById(Folder.EntryId);
                         if (Folder.ContainerClass == "IPF.Contact")
                         {
-                            ExportContacts(viewModel.Client, Folder);
+                            ExportContacts(viewModel.Client, Folder, token);
                             return;
                         }
                         else if (Folder.ContainerClass == "IPF.Appointment")
                         {
-                            ExportCalendar(viewModel.Client, Folder);
+                            ExportCalendar(viewModel.Client, Folder, token);
                             return;
                         }
                         else if (folderName.Contains("Birthdays"))
                         {
-                            ExportBirthdays(viewModel.Client, Folder);
+                            ExportBirthdays(viewModel.Client, Folder, token);
                             return;
                         }
                         else if (folderName == "Inbox")
@@ -1302,6 +1335,10 @@ public partial class ProgressWindow : Window
 
                         }
                     }
+                    catch (OperationCanceledException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                     }
@@ -1322,6 +1359,7 @@ public partial class ProgressWindow : Window
                         {
                             break;
                         }
+                        token.ThrowIfCancellationRequested();
                         try
                         {
                             Msg = message.ToMailMessage(new MailConversionOptions() { ConvertAsTnef = true });
@@ -1367,7 +1405,7 @@ public partial class ProgressWindow : Window
                         {
                             if (IsNodeChecked(childNode))
                             {
-                                await ExportToOffice365(PST, childNode, folder);
+                                await ExportToOffice365(PST, childNode, folder, token);
                             }
                         }
                     }
@@ -1381,19 +1419,27 @@ public partial class ProgressWindow : Window
                         {
                             if (IsNodeChecked(childNode))
                             {
-                                await ExportToOffice365(PST, childNode, parentFolder);
+                                await ExportToOffice365(PST, childNode, parentFolder, token);
                             }
                         }
                     }
                 }
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
+                using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                {
+                    w.WriteLine(DateTime.Now.ToString() + "::  Folder : " + Node.Name + ", Error : " + ex.Message);
+                }
             }
         }
     }
 
-    private void ExportContacts(IEWSClient Client, FolderInfo folderInfo)
+    private void ExportContacts(IEWSClient Client, FolderInfo folderInfo, CancellationToken token)
     {
         var viewModel = DataContext as ExportProgressViewModel;
         if (viewModel != null)
@@ -1426,6 +1472,7 @@ public partial class ProgressWindow : Window
                     {
                         break;
                     }
+                    token.ThrowIfCancellationRequested();
                     try
                     {
                         contact = (MapiContact)message.ToMapiMessageItem();
@@ -1457,24 +1504,32 @@ public partial class ProgressWindow : Window
                 {
                     foreach (FolderInfo childNode in folderInfo.EnumerateFolders())
                     {
-                        ExportContacts(Client, childNode);
+                        ExportContacts(Client, childNode, token);
                     }
                 }
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
+                using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                {
+                    w.WriteLine(DateTime.Now.ToString() + "::  Folder : " + folderInfo.DisplayName + ", Error : " + ex.Message);
+                }
             }
         }
     }
 
-    private void ExportCalendar(IEWSClient Client, FolderInfo folderInfo)
+    private void ExportCalendar(IEWSClient Client, FolderInfo folderInfo, CancellationToken token)
     {
         var viewModel = DataContext as ExportProgressViewModel;
         if (viewModel != null)
         {
             if (folderInfo.DisplayName.Contains("Birthdays"))
             {
-                ExportBirthdays(Client, folderInfo);
+                ExportBirthdays(Client, folderInfo, token);
                 return;
             }
             try
@@ -1502,6 +1557,7 @@ public partial class ProgressWindow : Window
                     {
                         break;
                     }
+                    token.ThrowIfCancellationRequested();
                     try
                     {
                         Msg = message.ToMailMessage(new MailConversionOptions() { ConvertAsTnef = true });
@@ -1534,17 +1590,25 @@ public partial class ProgressWindow : Window
                 {
                     foreach (FolderInfo childNode in folderInfo.EnumerateFolders())
                     {
-                        ExportCalendar(Client, childNode);
+                        ExportCalendar(Client, childNode, token);
                     }
                 }
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
+                using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                {
+                    w.WriteLine(DateTime.Now.ToString() + "::  Folder : " + folderInfo.DisplayName + ", Error : " + ex.Message);
+                }
             }
         }
     }
 
-    private void ExportBirthdays(IEWSClient Client, FolderInfo folderInfo)
+    private void ExportBirthdays(IEWSClient Client, FolderInfo folderInfo, CancellationToken token)
     {
         var viewModel = DataContext as ExportProgressViewModel;
         if (viewModel != null)
@@ -1573,6 +1637,7 @@ public partial class ProgressWindow : Window
                     {
                         break;
                     }
+                    token.ThrowIfCancellationRequested();
                     try
                     {
                         ExchangeFolderInfo Birthdays = new ExchangeFolderInfo();
@@ -1611,8 +1676,16 @@ public partial class ProgressWindow : Window
                     viewModel.ProgressValue = 0;
                 });
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
+                using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                {
+                    w.WriteLine(DateTime.Now.ToString() + "::  Folder : Birthdays, Error : " + ex.Message);
+                }
             }
         }
     }
@@ -1983,9 +2056,9 @@ public partial class ProgressWindow : Window
                 viewModel.ProgressMaximum = viewModel.Messages.Count;
             }, DispatcherPriority.Background);
 
-            try
+            foreach (var msg in viewModel.Messages)
             {
-                foreach (var msg in viewModel.Messages)
+                try
                 {
                     token.ThrowIfCancellationRequested();
 
@@ -1997,17 +2070,17 @@ public partial class ProgressWindow : Window
                         viewModel.ProgressValue++;
                     }, DispatcherPriority.Background);
                 }
-            }
-            catch (OperationCanceledException)
-            {
-                throw; // Let the caller handle cancellation
-            }
-            catch (Exception ex)
-            {
-                failed++;
-                using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                catch (OperationCanceledException)
                 {
-                    w.WriteLine(DateTime.Now.ToString() + "::  File : , Error : " + ex.Message);
+                    throw; // Let the caller handle cancellation
+                }
+                catch (Exception ex)
+                {
+                    failed++;
+                    using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                    {
+                        w.WriteLine(DateTime.Now.ToString() + "::  File : , Error : " + ex.Message);
+                    }
                 }
             }
             using (StreamWriter w = new StreamWriter(LogFilePath, true))
@@ -2189,8 +2262,19 @@ public partial class ProgressWindow : Window
                     foreach (var msg in viewModel.Messages)
                     {
                         token.ThrowIfCancellationRequested();
-                        folderInfo.AddMessage(msg);
-                        msgCount++;
+                        try
+                        {
+                            folderInfo.AddMessage(msg);
+                            msgCount++;
+                        }
+                        catch (Exception ex)
+                        {
+                            failed++;
+                            using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                            {
+                                w.WriteLine(DateTime.Now.ToString() + "::  File : , Error : " + ex.Message);
+                            }
+                        }
 
                         await Dispatcher.UIThread.InvokeAsync(() =>
                         {
@@ -2254,8 +2338,19 @@ public partial class ProgressWindow : Window
                     {
                         token.ThrowIfCancellationRequested();
 
-                        writer.WriteMessage(msg.ToMailMessage(new MailConversionOptions { ConvertAsTnef = false }));
-                        msgCount++;
+                        try
+                        {
+                            writer.WriteMessage(msg.ToMailMessage(new MailConversionOptions { ConvertAsTnef = false }));
+                            msgCount++;
+                        }
+                        catch (Exception ex)
+                        {
+                            failed++;
+                            using (StreamWriter w = new StreamWriter(LogFilePath, true))
+                            {
+                                w.WriteLine(DateTime.Now.ToString() + "::  Message: " + ex.Message);
+                            }
+                        }
 
                         await Dispatcher.UIThread.InvokeAsync(() =>
                         {

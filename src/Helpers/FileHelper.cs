@@ -28,7 +28,7 @@ public static class FileHelper
     {
         var folder = Path.Combine(Path.GetTempPath(), "NordeLix OST to PST Converter", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        var filePath = Path.Combine(folder, Path.GetFileName(attachment.FileName));
+        var filePath = Path.Combine(folder, Path.GetFileName(attachment.FileName) is { Length: > 0 } name ? name : "Attachment");
 
         await using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
         {

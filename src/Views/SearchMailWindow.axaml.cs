@@ -83,7 +83,14 @@ public partial class SearchMailWindow : Window
                 return;
             }
 
-            await viewModel.SearchCommand();
+            try
+            {
+                await viewModel.SearchCommand();
+            }
+            catch (Exception ex)
+            {
+                await BelveNia.Views.MessageBox.ShowAsync(this.VisualRoot as Window, ex.Message, "Error", buttons: "OK");
+            }
         }
     }
 

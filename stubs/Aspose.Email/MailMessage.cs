@@ -90,12 +90,12 @@ public class MailMessage
     static IEnumerable<MimePart> Inline(MimeMessage m) => m.BodyParts.OfType<MimePart>()
         .Where(p => !string.IsNullOrEmpty(p.ContentId) && !p.IsAttachment && p is not TextPart { IsHtml: true } && p is not TextPart { IsPlain: true });
 
-    /// <summary>Reads, from the start of the stream, an EML/MHT, an MSG, a vCard or a plain text note.</summary>
+    /// <summary>Reads, from the stream's current position, an EML/MHT, an MSG, a vCard or a plain text note.</summary>
     public static MailMessage Load(Stream stream)
     {
-        if (stream.CanSeek) stream.Position = 0;
         var data = new MemoryStream();
         stream.CopyTo(data);
+        if (data.Length == 0) throw new InvalidDataException("No message data in the stream.");
         data.Position = 0;
         var head = data.ToArray().Take(8).ToArray();
         if (head.SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 }))

@@ -24,4 +24,13 @@ public class CalendarRulesTests
         Assert.Equal([1.0, 1.0, 0.5, 0.5], laid.Select(a => a.Width));
         Assert.Equal([0.0, 0.5], laid.Skip(2).Select(a => a.XOffset));
     }
+
+    [Fact]
+    public async Task A_long_appointment_shares_its_width_with_each_one_inside_it()
+    {
+        var laid = await OSTHelper.AdjustOverlappingAppointments([At("Long", 9, 12), At("A", 9.5, 10), At("B", 10.5, 11)]);
+
+        Assert.All(laid, a => Assert.Equal(1.0 / 3, a.Width, 6));
+        Assert.Equal([0.0, 1.0, 2.0], laid.Select(a => Math.Round(a.XOffset * 3)));
+    }
 }

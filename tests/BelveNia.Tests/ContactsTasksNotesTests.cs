@@ -1,5 +1,7 @@
+using Aspose.Email.Mapi;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using BelveNia.Models;
 using BelveNia.Services;
 using BelveNia.ViewModels;
 using BelveNia.Views;
@@ -43,6 +45,9 @@ public class ContactsTasksNotesTests
         Assert.Equal(names[0], contacts.SelectedContact?.FullName);
         contacts.FilterText = names[1];
         Assert.Single(contacts.FilteredContacts);
+        contacts.Contacts.Add(ContactInfo.FromMapiMessage(new MapiContact { NameInfo = { DisplayName = null! } })); // a contact with no name
+        contacts.FilterText = "";
+        Assert.Equal(4, contacts.FilteredContacts.Count);
 
         Assert.Equal(3, tasks.FilteredTasks.Count);
         Assert.Single(tasks.FilteredTasks, t => t.IsCompleted);

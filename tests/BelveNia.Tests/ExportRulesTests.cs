@@ -64,6 +64,17 @@ public class ExportRulesTests
     }
 
     [AvaloniaFact]
+    public async Task A_selected_message_that_cannot_be_written_does_not_stop_the_rest()
+    {
+        var destination = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(destination, "NordeLix", "Search Result", "Budget.eml")); // a folder stands in the way
+
+        var nordeLix = await ExportAsync(new ExportProgressViewModel([Mail("Budget"), Mail("Report")], "eml", destination, "Subject"));
+
+        Assert.True(File.Exists(Path.Combine(nordeLix, "Search Result", "Report.eml")));
+    }
+
+    [AvaloniaFact]
     public async Task Date_filter_keeps_whole_days_from_start_to_end_inclusive()
     {
         App.IsDemo = true;

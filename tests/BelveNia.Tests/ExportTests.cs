@@ -1,6 +1,9 @@
 using Aspose.Email.Clients;
 using Aspose.Email.Clients.Exchange.WebService;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using BelveNia.Helpers.Enums;
 using BelveNia.ViewModels;
 using System;
@@ -73,5 +76,46 @@ public class ExportTests
         Assert.Equal(2, Directory.GetFiles(Path.Combine(mailbox, "root", "Inbox", "Projects"), "*.eml").Length);
         Assert.Equal(3, Directory.GetFiles(Path.Combine(mailbox, "root", "Contacts"), "*.vcf").Length);
         Assert.Equal(7, Directory.GetFiles(Path.Combine(mailbox, "root", "Calendar"), "*.eml").Length);
+
+        // Into a named folder, contacts and appointments go up as mails made from their vCard and MSG forms.
+        window = await ExportAsync(new ExportProgressViewModel(tree.Nodes, "LiveServer", "", false, null, null, tree.SelectedConvention)
+        {
+            IsPrimaryChecked = true,
+            ArchiveName = "Old mail",
+            Client = client
+        });
+
+        Assert.Equal(DialogResult.Ok, window.Result);
+        var named = Path.Combine(mailbox, "root", "Old mail", "Sample");
+        Assert.True(File.Exists(Path.Combine(named, "Contacts", "Dana Reyes.eml")));
+        Assert.Equal(3, Directory.GetFiles(Path.Combine(named, "Contacts"), "*.eml").Length);
+        Assert.Equal(7, Directory.GetFiles(Path.Combine(named, "Calendar"), "*.eml").Length);
+    }
+
+    [AvaloniaFact]
+    public async Task Abort_stops_the_export_to_the_stand_in_mailbox()
+    {
+        App.IsDemo = true;
+        var mailbox = Directory.CreateTempSubdirectory().FullName;
+        Environment.SetEnvironmentVariable("EWS_STANDIN_MAILBOX", mailbox);
+        var tree = await SampleTreeAsync("Inbox");
+        var window = new ProgressWindow
+        {
+            DataContext = new ExportProgressViewModel(tree.Nodes, "LiveServer", "", false, null, null, tree.SelectedConvention)
+            {
+                IsPrimaryChecked = true,
+                ArchiveName = "",
+                Client = EWSClient.GetEWSClient("https://outlook.office365.com/EWS/Exchange.asmx", new OAuthNetworkCredential("alex.morgan@belvenia.example", null))
+            }
+        };
+        var closed = new TaskCompletionSource();
+        window.Closed += (_, _) => closed.TrySetResult();
+        window.Show();
+
+        window.GetLogicalDescendants().OfType<Button>().Single(b => b.Content is "Abort").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        await closed.Task;
+
+        Assert.Equal(DialogResult.Error, window.Result);
+        Assert.Empty(Directory.GetFiles(Path.Combine(mailbox, "root", "Inbox"), "*.eml"));
     }
 }

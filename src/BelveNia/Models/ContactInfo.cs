@@ -14,7 +14,7 @@ namespace BelveNia.Models
             var contact = (MapiContact)mapiMessage.ToMapiMessageItem();
             var contactInfo = new ContactInfo
             {
-                FullName = contact.NameInfo.DisplayName,
+                FullName = contact.NameInfo?.DisplayName ?? "",
                 Email = contact.EmailAddress,
                 Phone = contact.PhoneNumber,
                 Company = contact.CompanyName

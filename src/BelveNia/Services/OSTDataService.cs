@@ -21,14 +21,14 @@ public class OSTDataService : IOSTDataService
         {
             using (var pst = PersonalStorage.FromStream(fileStream))
             {
-                var isBackupPst = pst.RootFolder.GetSubFolders()[1];
+                var isBackupPst = pst.RootFolder.GetSubFolders().ElementAtOrDefault(1);
 
                 FolderInfo selectedFolder;
 
                 selectedFolder = isBackupPst?.GetSubFolder("IPM_SUBTREE") ?? pst.RootFolder;
                 foreach (var folder in selectedFolder.EnumerateFolders())
                 {
-                    if (TFolders.Any(f => folder.DisplayName.Contains(f, StringComparison.OrdinalIgnoreCase)))
+                    if (TFolders.Any(f => folder.DisplayName.Replace("(This computer only)", "").Trim().Equals(f, StringComparison.OrdinalIgnoreCase)))
                     {
                         continue;
                     }
@@ -51,7 +51,7 @@ public class OSTDataService : IOSTDataService
         {
             using (var pst = PersonalStorage.FromStream(fileStream))
             {
-                var isBackupPst = pst.RootFolder.GetSubFolders()[1];
+                var isBackupPst = pst.RootFolder.GetSubFolders().ElementAtOrDefault(1);
                 FolderInfo selectedFolder;
                 selectedFolder = isBackupPst?.GetSubFolder("IPM_SUBTREE") ?? pst.RootFolder;
 
@@ -72,7 +72,7 @@ public class OSTDataService : IOSTDataService
         {
             using (var pst = PersonalStorage.FromStream(fileStream))
             {
-                var isBackupPst = pst.RootFolder.GetSubFolders()[1];
+                var isBackupPst = pst.RootFolder.GetSubFolders().ElementAtOrDefault(1);
 
                 FolderInfo selectedFolder;
 
@@ -94,7 +94,7 @@ public class OSTDataService : IOSTDataService
         {
             using (var pst = PersonalStorage.FromStream(fileStream))
             {
-                var isBackupPst = pst.RootFolder.GetSubFolders()[1];
+                var isBackupPst = pst.RootFolder.GetSubFolders().ElementAtOrDefault(1);
                 FolderInfo selectedFolder;
                 selectedFolder = isBackupPst?.GetSubFolder("IPM_SUBTREE") ?? pst.RootFolder;
 
@@ -115,7 +115,7 @@ public class OSTDataService : IOSTDataService
         {
             using (var pst = PersonalStorage.FromStream(fileStream))
             {
-                var isBackupPst = pst.RootFolder.GetSubFolders()[1];
+                var isBackupPst = pst.RootFolder.GetSubFolders().ElementAtOrDefault(1);
 
                 FolderInfo selectedFolder;
 

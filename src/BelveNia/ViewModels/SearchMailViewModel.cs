@@ -113,9 +113,12 @@ public partial class SearchMailViewModel : ViewModelBase
         {
 
         }
-        IsLoading = false;
-        IsCountVisible = true;
-        ItemsCount = $"{FilteredMessages.Count} Messages Found.";
+        finally
+        {
+            IsLoading = false;
+            IsCountVisible = true;
+            ItemsCount = $"{FilteredMessages.Count} Messages Found.";
+        }
     }
 
 
@@ -147,8 +150,8 @@ public partial class SearchMailViewModel : ViewModelBase
                     : [];
                     bool emailFilter = senders.Length == 0
                     ? true
-                    : senders.Any(a => msg.SenderName.Contains(a, StringComparison.OrdinalIgnoreCase)) ||
-                      senders.Any(a => msg.SenderEmailAddress.Contains(a, StringComparison.OrdinalIgnoreCase));
+                    : senders.Any(a => (msg.SenderName ?? "").Contains(a, StringComparison.OrdinalIgnoreCase)) ||
+                      senders.Any(a => (msg.SenderEmailAddress ?? "").Contains(a, StringComparison.OrdinalIgnoreCase));
 
                     if (datesInRange && attachmentCond && emailFilter)
                     {
@@ -165,9 +168,9 @@ public partial class SearchMailViewModel : ViewModelBase
             {
                 throw;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                throw new Exception("Could not search the folder " + node.Name + ": " + ex.Message, ex);
             }
         }
         foreach (var childNode in node.Nodes)

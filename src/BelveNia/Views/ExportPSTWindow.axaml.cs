@@ -69,7 +69,7 @@ public partial class ExportPSTWindow : Window
 
     private long ConvertFileSizeToBytes(double SplitSize, string SplitUnit)
     {
-        switch (SplitUnit.ToLower())
+        switch (SplitUnit?.ToLower())
         {
             case "gb":
                 return (long)(SplitSize * 1024 * 1024 * 1024);

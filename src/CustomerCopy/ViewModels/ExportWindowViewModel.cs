@@ -91,12 +91,12 @@ namespace BelveNia.ViewModels
                 using (var PST = await Task.Run(() => Aspose.Email.Storage.Pst.PersonalStorage.FromStream(stream)))
                 {
 
-                    var Folders = PST.RootFolder.GetSubFolders()[1].GetSubFolder("IPM_SUBTREE")?.EnumerateFolders() ??
+                    var Folders = PST.RootFolder.GetSubFolders().ElementAtOrDefault(1)?.GetSubFolder("IPM_SUBTREE")?.EnumerateFolders() ??
                     PST.RootFolder.EnumerateFolders();
 
                     foreach (FolderInfo folder in Folders)
                     {
-                        if (!TFolders.Any(f => folder.DisplayName.Contains(f, StringComparison.OrdinalIgnoreCase)))
+                        if (!TFolders.Any(f => folder.DisplayName.Replace("(This computer only)", "").Trim().Equals(f, StringComparison.OrdinalIgnoreCase)))
                         {
                             await CreateDirectoryNodeAsync(folder, RootNode, PSTFilePath);
                         }

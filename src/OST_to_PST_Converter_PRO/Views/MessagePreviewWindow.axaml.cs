@@ -49,7 +49,7 @@ namespace BelveNia
             }
             catch (Exception ex)
             {
-
+                await Views.MessageBox.ShowAsync(this.VisualRoot as Window, ex.Message, "Error", false, "OK");
             }
         }
 
@@ -69,7 +69,7 @@ namespace BelveNia
                 // Check menu item and parameter type
                 if (sender is MenuItem menuItem && menuItem.CommandParameter is MapiAttachment attachment)
                 {
-                    string extension = System.IO.Path.GetExtension(attachment.FileName);
+                    string extension = System.IO.Path.GetExtension(attachment.FileName) ?? "";
                     string suggestedFileName = string.IsNullOrWhiteSpace(attachment.FileName) ? "Attachment" : attachment.FileName;
 
                     var storageProvider = mainForm.StorageProvider;
@@ -100,8 +100,9 @@ namespace BelveNia
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Views.MessageBox.ShowAsync(this.VisualRoot as Window, ex.Message, "Error", false, "OK");
             }
         }
 
@@ -195,8 +196,9 @@ namespace BelveNia
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Views.MessageBox.ShowAsync(this.VisualRoot as Window, ex.Message, "Error", false, "OK");
             }
         }
 

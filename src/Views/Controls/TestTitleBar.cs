@@ -15,6 +15,7 @@ public partial class TestTitleBar : UserControl
 {
     private bool _isDragging = false;
     private Window? _window;
+    private PixelPoint _pressOffset;
 
     public TestTitleBar()
     {
@@ -58,6 +59,7 @@ public partial class TestTitleBar : UserControl
         if (point.Properties.IsLeftButtonPressed)
         {
             _isDragging = true;
+            _pressOffset = this.PointToScreen(point.Position) - _window.Position;
             e.Pointer.Capture(this);
               _window.PointerPressed += WindowPointerPressed;
               _window.PointerMoved += WindowPointerMoved;
@@ -81,11 +83,11 @@ public partial class TestTitleBar : UserControl
     {
         if (_isDragging)
         {
-            if (e.Source is Window window)
+            if (_window != null)
             {
-                var screenPos = e.GetPosition(window);
+                var screenPos = this.PointToScreen(e.GetPosition(this));
 
-                window.Position = this.PointToScreen(screenPos);
+                _window.Position = screenPos - _pressOffset;
             }
         }
     }

@@ -121,11 +121,14 @@ namespace BelveNia.Helpers
                 }
 
                 int overlapStart = i;
+                DateTime groupEnd = CalendarItems[i].EndDate;
 
-                // Find overlapping group
-                while (overlapEnd < totalAppointments && CalendarItems[i].EndDate > CalendarItems[overlapEnd].StartDate)
+                // Find overlapping group: each next appointment that starts before the group's latest end
+                while (overlapEnd < totalAppointments && groupEnd > CalendarItems[overlapEnd].StartDate)
                 {
                     i = overlapEnd;
+                    if (CalendarItems[i].EndDate > groupEnd)
+                        groupEnd = CalendarItems[i].EndDate;
                     overlapEnd++;
                 }
 

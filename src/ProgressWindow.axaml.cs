@@ -1087,7 +1087,7 @@ public partial class ProgressWindow : Window
                         await Dispatcher.UIThread.InvokeAsync(() =>
                         {
                             viewModel.CurrentFolderName = "[ Exporting : " + folderName + " / " + message.Subject + " ]";
-                        });
+                        }, DispatcherPriority.Background); // below input, so that Abort is heard between items
 
                         if (App.IsDemo && count >= 20)
                         {
@@ -1354,7 +1354,7 @@ public partial class ProgressWindow : Window
                         await Dispatcher.UIThread.InvokeAsync(() =>
                         {
                             viewModel.CurrentFolderName = "[ Exporting : " + folderName + " / " + message.Subject + " ]";
-                        });
+                        }, DispatcherPriority.Background);
                         if (App.IsDemo && count >= 20)
                         {
                             break;

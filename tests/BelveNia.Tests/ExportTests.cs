@@ -27,13 +27,14 @@ public class ExportTests
         return viewModel;
     }
 
-    // Shows the progress window as ExportWindow does and waits until it closes itself.
-    static async Task<ProgressWindow> ExportAsync(ExportProgressViewModel progressViewModel)
+    // Shows the progress window as ExportWindow does and waits until it closes itself; whileRunning acts once it is shown.
+    static async Task<ProgressWindow> ExportAsync(ExportProgressViewModel progressViewModel, Action<ProgressWindow>? whileRunning = null)
     {
         var window = new ProgressWindow { DataContext = progressViewModel };
         var closed = new TaskCompletionSource();
         window.Closed += (_, _) => closed.TrySetResult();
         window.Show();
+        whileRunning?.Invoke(window);
         await closed.Task;
         return window;
     }
@@ -99,21 +100,14 @@ public class ExportTests
         var mailbox = Directory.CreateTempSubdirectory().FullName;
         Environment.SetEnvironmentVariable("EWS_STANDIN_MAILBOX", mailbox);
         var tree = await SampleTreeAsync("Inbox");
-        var window = new ProgressWindow
-        {
-            DataContext = new ExportProgressViewModel(tree.Nodes, "LiveServer", "", false, null, null, tree.SelectedConvention)
-            {
-                IsPrimaryChecked = true,
-                ArchiveName = "",
-                Client = EWSClient.GetEWSClient("https://outlook.office365.com/EWS/Exchange.asmx", new OAuthNetworkCredential("alex.morgan@belvenia.example", null))
-            }
-        };
-        var closed = new TaskCompletionSource();
-        window.Closed += (_, _) => closed.TrySetResult();
-        window.Show();
+        var client = EWSClient.GetEWSClient("https://outlook.office365.com/EWS/Exchange.asmx", new OAuthNetworkCredential("alex.morgan@belvenia.example", null));
 
-        window.GetLogicalDescendants().OfType<Button>().Single(b => b.Content is "Abort").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await closed.Task;
+        var window = await ExportAsync(new ExportProgressViewModel(tree.Nodes, "LiveServer", "", false, null, null, tree.SelectedConvention)
+        {
+            IsPrimaryChecked = true,
+            ArchiveName = "",
+            Client = client
+        }, running => running.GetLogicalDescendants().OfType<Button>().Single(b => b.Content is "Abort").RaiseEvent(new RoutedEventArgs(Button.ClickEvent)));
 
         Assert.Equal(DialogResult.Error, window.Result);
         Assert.Empty(Directory.GetFiles(Path.Combine(mailbox, "root", "Inbox"), "*.eml"));

@@ -1,4 +1,5 @@
 using Aspose.Email.Storage.Pst;
+using Avalonia.Headless.XUnit;
 using BelveNia.Services;
 using BelveNia.ViewModels;
 using System.Collections.ObjectModel;
@@ -21,7 +22,7 @@ public class MailRulesTests
         Assert.Equal("", MessageInfo.GetInitials(""));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Mail_folders_come_from_IPM_SUBTREE_or_else_the_root_without_system_and_item_folders()
     {
         var service = new OSTDataService();

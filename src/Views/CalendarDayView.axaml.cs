@@ -1,16 +1,30 @@
+using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Templates;
-using Avalonia.Layout;
-using System.Linq;
+using Avalonia.Controls.Primitives;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.Threading;
 
-namespace BelveNia.Views;
-
-public partial class CalendarDayView : UserControl
+namespace BelveNia.Views
 {
-    public static readonly FuncTemplate<Panel?> DayItemsPanel = new(() => new Canvas
+    public partial class CalendarDayView : UserControl
     {
-        HorizontalAlignment = HorizontalAlignment.Stretch
-    });
+        public CalendarDayView()
+        {
+            InitializeComponent();
+        }
 
-    public static readonly string[] Hours = [.. Enumerable.Range(0, 24).Select(h => $"{h:00}:00")];
+        private void Appointment_PointerPressed(object sender, Avalonia.Input.PointerPressedEventArgs e)
+        {
+            if (sender is Control ctrl)
+                FlyoutBase.ShowAttachedFlyout(ctrl);
+        }
+
+        private void Event_PointerPressed(object sender, Avalonia.Input.PointerPressedEventArgs e)
+        {
+            if (sender is Control ctrl)
+                FlyoutBase.ShowAttachedFlyout(ctrl);
+        }
+    }
 }

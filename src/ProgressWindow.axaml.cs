@@ -34,7 +34,7 @@ public partial class ProgressWindow : Window
     private string LogFilePath;
     private CancellationTokenSource cts;
     public string Error { get; set; }
-    private InPlaceArchiveWindow InPA = new InPlaceArchiveWindow();
+    private InPlaceArchiveWindow inPlaceArchiveWindow = new InPlaceArchiveWindow();
     #region Events
     private void CloseButton_Click(object sender, RoutedEventArgs e)
     {
@@ -962,7 +962,6 @@ public partial class ProgressWindow : Window
                 try
                 {
                     var archivemsgfolderroot = viewModel.Client.GetFolderInfo("archivemsgfolderroot");
-                    var afolder = new ExchangeFolderInfo();
 
                     if (archivemsgfolderroot != null)
                     {
@@ -984,7 +983,7 @@ public partial class ProgressWindow : Window
                         }
                         return;
                     }
-                    await InPA.ShowDialog(this);
+                    await inPlaceArchiveWindow.ShowDialog(this);
                 }
                 catch (OperationCanceledException)
                 {
@@ -1004,21 +1003,21 @@ public partial class ProgressWindow : Window
                 try
                 {
                     var archivemsgfolderroot = viewModel.Client.GetFolderInfo("archivemsgfolderroot");
-                    var afolder = new ExchangeFolderInfo();
+                    var archiveFolder = new ExchangeFolderInfo();
                     var PSTFolder = new ExchangeFolderInfo();
                     if (archivemsgfolderroot != null)
                     {
-                        if (!viewModel.Client.FolderExists(archivemsgfolderroot.Uri, viewModel.ArchiveName, out afolder))
+                        if (!viewModel.Client.FolderExists(archivemsgfolderroot.Uri, viewModel.ArchiveName, out archiveFolder))
                         {
-                            afolder = viewModel.Client.CreateFolder(archivemsgfolderroot.Uri, viewModel.ArchiveName);
+                            archiveFolder = viewModel.Client.CreateFolder(archivemsgfolderroot.Uri, viewModel.ArchiveName);
                         }
                         foreach (TreeNode node in viewModel.Nodes)
                         {
                             if (IsNodeChecked(node))
                             {
-                                if (!viewModel.Client.FolderExists(afolder.Uri, node.Name, out PSTFolder))
+                                if (!viewModel.Client.FolderExists(archiveFolder.Uri, node.Name, out PSTFolder))
                                 {
-                                    PSTFolder = viewModel.Client.CreateFolder(afolder.Uri, node.Name);
+                                    PSTFolder = viewModel.Client.CreateFolder(archiveFolder.Uri, node.Name);
                                 }
                                 foreach (TreeNode t in node.Nodes)
                                 {
@@ -1035,7 +1034,7 @@ public partial class ProgressWindow : Window
                     }
                     else
                     {
-                        await InPA.ShowDialog(this);
+                        await inPlaceArchiveWindow.ShowDialog(this);
                         return;
                     }
                 }
@@ -1045,7 +1044,7 @@ public partial class ProgressWindow : Window
                 }
                 catch (Exception ex)
                 {
-                    await InPA.ShowDialog(this);
+                    await inPlaceArchiveWindow.ShowDialog(this);
                     return;
                 }
             }
@@ -1648,8 +1647,8 @@ public partial class ProgressWindow : Window
                                 Birthdays = subfolder;
                             }
                         }
-                        var mesage = message.ToMailMessage(new MailConversionOptions() { ConvertAsTnef = true });
-                        Client.AppendMessage(Birthdays.Uri, mesage);
+                        var mailMessage = message.ToMailMessage(new MailConversionOptions() { ConvertAsTnef = true });
+                        Client.AppendMessage(Birthdays.Uri, mailMessage);
 
                         count++;
                         Dispatcher.UIThread.InvokeAsync(() =>

@@ -21,7 +21,7 @@ namespace BelveNia.ViewModels;
 
 public partial class MailViewModel : ViewModelBase
 {
-    const int PageSize = 20;
+    public const int PageSize = 20;
 
     public readonly ISettingsService _settingsService;
     readonly IOSTDataService _pstDataService;

@@ -35,15 +35,15 @@ public partial class MailView : UserControl
                 {
                     viewModel.IsDemo = IsDemo;
                     viewModel.MailViewer = MailViewer;
-                    var vsLastHistory = await viewModel._settingsService.GetLastOpenedFilePathAsync();
+                    var lastOpenedFilePath = await viewModel._settingsService.GetLastOpenedFilePathAsync();
                     var args = Environment.GetCommandLineArgs();
                     if (args.Length > 1 && args[1].ToLower().EndsWith(".ost"))
                     {
-                        vsLastHistory = args[1];
+                        lastOpenedFilePath = args[1];
                     }
 
-                    if (!string.IsNullOrEmpty(vsLastHistory) && File.Exists(vsLastHistory))
-                        await OpenFile(vsLastHistory);
+                    if (!string.IsNullOrEmpty(lastOpenedFilePath) && File.Exists(lastOpenedFilePath))
+                        await OpenFile(lastOpenedFilePath);
                 }
             }
         };
@@ -178,7 +178,7 @@ public partial class MailView : UserControl
 
             await viewModel.LoadMoreCommand();
 
-            if (viewModel.LoadIndex <= 20)
+            if (viewModel.LoadIndex <= MailViewModel.PageSize)
             {
                 viewModel.SelectedMessage = viewModel.FilteredMessages.Count > 0 ? viewModel.FilteredMessages[0] : null;
                 viewModel.HasMessages = viewModel.FilteredMessages.Count > 0;

@@ -112,7 +112,7 @@ namespace BelveNia
             {
                 if (App.IsDemo)
                 {
-                    await Views.MessageBox.ShowAsync((Window)(object)this.VisualRoot, "Please purchase a suitable license to use this feature.", "Message", false, "OK");
+                    await Views.MessageBox.ShowAsync((Window)this.VisualRoot, "Please purchase a suitable license to use this feature.", "Message", false, "OK");
                     return;
                 }
                 // Check menu item and parameter type

@@ -52,7 +52,7 @@ public partial class TestTitleBar : UserControl
 
     private void TitleBar_PointerPressed(object? sender, PointerPressedEventArgs e)
     {
-        _window = (Avalonia.Controls.Window?)(object)this.VisualRoot;
+        _window = (Avalonia.Controls.Window?)this.VisualRoot;
         if (_window == null)
             return;
         var point = e.GetCurrentPoint(this);
